@@ -114,6 +114,21 @@ namespace Sideload
         }
         #endregion
 
+        public int SetSite(object site)
+        {
+            if (site != null)
+            {
+                webBrowser = (WebBrowser)site;
+                webBrowser.DocumentComplete += OnDocumentComplete;
+            }
+            else
+            {
+                webBrowser.DocumentComplete -= OnDocumentComplete;
+                webBrowser = null;
+            }
+            return 0;
+        }
+
         public int GetSite(ref Guid guid, out IntPtr ppvSite)
 		{
             IntPtr punk = Marshal.GetIUnknownForObject(webBrowser);
