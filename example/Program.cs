@@ -24,8 +24,9 @@ namespace Sideload
 				{
 					if (new Guid(guid) == typeof(BHO).GUID)
 					{
-						bhos.Add(new BHO());
-						bhos[bhos.Count - 1].SetSite(browser);
+						BHO bho = new BHO();
+						bho.SetSite(browser);
+						bhos.Add(bho);
 					}
 				}
 				browser.Navigate(args[1], File.ReadAllText(args[0]));
