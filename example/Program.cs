@@ -29,6 +29,8 @@ namespace Sideload
 						bhos.Add(bho);
 					}
 				}
+				if (key != null)
+					key.Close();
 				browser.Navigate(args[1], File.ReadAllText(args[0]));
 				Console.Write(((mshtml.HTMLDocument)browser.Document).Html);
 				foreach (BHO bho in bhos)

@@ -32,9 +32,9 @@ namespace Sideload
             if (webBrowser != frame)
                 return;
 
-            IHTMLDocument2 doc = (IHTMLDocument2)webBrowser.Document;
+            IHTMLDocument2 doc = webBrowser.Document as IHTMLDocument2;
 
-            if (doc.location.hostname.IndexOf("media-host.example") != -1)
+            if (doc == null || doc.location.hostname.IndexOf("media-host.example") != -1)
                 return;
 
         	IHTMLElement element;
@@ -75,7 +75,7 @@ namespace Sideload
         		if (match1.Success && match.Success )
         		{
                     urlEncoded = HttpUtility.UrlEncode(href);
-                    iconHTML = string.Format("<a href=\"http://www.music-locker.example/locker/cb/sideload/?partner=YOUR_PARTNER_ID&url={0}\" onClick=\"window.open('http://www.music-locker.example/locker/cb/sideload/?partner=YOUR_PARTNER_ID&url={1}','sideload','width=300,height=300,status=0,toolbar=0,location=0,menubar=0,directories=0,resizable=0,scrollbars=0'); return false;\"><img src=\"{2}\" title=\"Click to sideload file into your ValroVia locker.\" style=\"border:0px solid;font:8pt sans-serif;overflow:hidden;width:12px;height:12px;padding:0px;margin-left:4px;margin-right:4px;\"></a>", urlEncoded, urlEncoded, iconUri);
+                    iconHTML = string.Format("<a class=\"slignore\" href=\"http://www.music-locker.example/locker/cb/sideload/?partner=YOUR_PARTNER_ID&url={0}\" onClick=\"window.open('http://www.music-locker.example/locker/cb/sideload/?partner=YOUR_PARTNER_ID&url={1}','sideload','width=300,height=300,status=0,toolbar=0,location=0,menubar=0,directories=0,resizable=0,scrollbars=0'); return false;\"><img src=\"{2}\" title=\"Click to sideload file into your ValroVia locker.\" style=\"border:0px solid;font:8pt sans-serif;overflow:hidden;width:12px;height:12px;padding:0px;margin-left:4px;margin-right:4px;\"></a>", urlEncoded, urlEncoded, iconUri);
 					element.insertAdjacentHTML("afterEnd", iconHTML);
 				}
         	}			
@@ -110,7 +110,10 @@ namespace Sideload
             string guid = t.GUID.ToString("B");
 
             if (registryKey != null)
+            {
                 registryKey.DeleteSubKey(guid, false);
+                registryKey.Close();
+            }
         }
         #endregion
 

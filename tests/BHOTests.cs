@@ -58,7 +58,7 @@ namespace Sideload
 		{
 			string icon = Path.Combine(Path.GetDirectoryName(typeof(BHO).Assembly.Location), "btn_sideload.gif");
 			Assert.True(File.Exists(icon));
-			string html = Regex.Replace(Load(Hooked(), "http://e.example/"), "<a href=\"http://www\\.music-locker\\.example/locker/cb/sideload/\\?partner=YOUR_PARTNER_ID&url=([^\"]*)\"[^>]*><img src=\""
+			string html = Regex.Replace(Load(Hooked(), "http://e.example/"), "<a class=\"slignore\" href=\"http://www\\.music-locker\\.example/locker/cb/sideload/\\?partner=YOUR_PARTNER_ID&url=([^\"]*)\"[^>]*><img src=\""
 				+ Regex.Escape(new Uri(icon).AbsoluteUri) + "\"[^>]*></a>", "[$1]");
 			Assert.Equal(string.Format(Page, "[http%3a%2f%2fe.example%2fa.mp3]", "[https%3a%2f%2fe.example%2fb.ogg]", "[https%3a%2f%2fe.example%2fd.m4a]"), html);
 		}
