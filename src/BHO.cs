@@ -37,14 +37,11 @@ namespace Sideload
             if (doc == null || doc.location.hostname.IndexOf("media-host.example") != -1)
                 return;
 
-        	IHTMLElement element;
             Match match, match1;
         	string className, href, urlEncoded, iconHTML;
         	
-            foreach (IHTMLElement currentLink in doc.links)
+            foreach (IHTMLElement element in doc.links)
         	{
-        		element = (IHTMLElement)currentLink;
-
                 className = (string)element.getAttribute("className", 0);
                 
                 if( className != null ) {
