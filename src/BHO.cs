@@ -64,7 +64,7 @@ namespace Sideload
                     match = Regex.Match(href, @"javascript:.*(?:(?:""(?<url>[^""]*)"")|('(?<url>[^']*)'))");
                     if (match.Success && match.Groups.Count == 3)
                     {
-                        href = match.Groups[2].Value;
+                        href = match.Groups["url"].Value;
                     }
                 }
                 match1 = Regex.Match(href, @"^(http|https):/");
