@@ -46,9 +46,9 @@ namespace Sideload
                 
                 if( className != null ) {
                     // find slignore class, ignore this element if found.
-                    foreach (string act in className.Split(' '))
+                    foreach (string name in className.Split(' '))
                     {
-                        if (act.Equals("slignore"))
+                        if (name.Equals("slignore"))
                         {
                             className = null;
                             break;
