@@ -20,17 +20,19 @@ namespace Sideload
 				Browser browser = new Browser();
 				List<BHO> bhos = new List<BHO>();
 				RegistryKey key = Registry.LocalMachine.OpenSubKey(BHO.BHOKEYNAME);
-				foreach (string guid in key == null ? new string[0] : key.GetSubKeyNames())
-				{
-					if (new Guid(guid) == typeof(BHO).GUID)
-					{
-						BHO bho = new BHO();
-						bho.SetSite(browser);
-						bhos.Add(bho);
-					}
-				}
 				if (key != null)
+				{
+					foreach (string guid in key.GetSubKeyNames())
+					{
+						if (new Guid(guid) == typeof(BHO).GUID)
+						{
+							BHO bho = new BHO();
+							bho.SetSite(browser);
+							bhos.Add(bho);
+						}
+					}
 					key.Close();
+				}
 				browser.Navigate(args[1], File.ReadAllText(args[0]));
 				Console.Write(((mshtml.HTMLDocument)browser.Document).Html);
 				foreach (BHO bho in bhos)
